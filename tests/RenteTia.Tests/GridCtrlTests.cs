@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using RenteTia.GridCells;
 using Xunit;
@@ -21,6 +23,27 @@ namespace RenteTia.Tests
                 host.Ctrl.LazySetCellValue("Colour", 0, "2");
                 host.Pump();
                 Assert.Equal("Blue", host.Grid["Colour", 0].FormattedValue);
+            }
+        }
+
+        private static string[] Displays(DataGridViewCell cell)
+        {
+            return ((List<DisplayValueEntry>)((ILazyComboBoxReliableCell)cell).LazyDataSource).Select(dve => dve.Display).ToArray();
+        }
+
+        [Fact]
+        public void LogicalSortOrdersNumbersByValue()
+        {
+            using (GridHost host = TextAndColour())
+            {
+                host.Grid.Rows.Add();
+                host.Grid.Rows.Add();
+                host.Ctrl.SortMethod = GridCtrl.SortMethods.Logical;
+                host.Ctrl.InvokeSetComboCellOptionList("Colour", 0, "Item 10=a;item 2=b;Item 1=c", ';', '=', false, true);
+                host.Ctrl.InvokeSetComboCellOptionList("Colour", 1, "a2c=1;a2b=2", ';', '=', false, true);
+                host.Pump();
+                Assert.Equal(new[] { "Item 1", "item 2", "Item 10" }, Displays(host.Grid["Colour", 0]));
+                Assert.Equal(new[] { "a2b", "a2c" }, Displays(host.Grid["Colour", 1]));
             }
         }
     }
