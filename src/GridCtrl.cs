@@ -357,7 +357,8 @@ namespace RenteTia
                 int heightGrid = Grid.Size.Height;
                 
                 this.Size = new Size(widthGrid + width, heightGrid + height);
-                if (ShowScrollbar(width, height)) width -= ScrollbarSpace;
+                thePanel.Size = this.Size;
+                if (ShowScrollbar(widthGrid + width, heightGrid + height)) width -= ScrollbarSpace;
 
                 Grid.Size = new Size(widthGrid + width, heightGrid + height);
                 if (EnforceMinimumColumnWidths)
@@ -922,6 +923,11 @@ namespace RenteTia
             else if (keyData == Keys.Delete)
             {
                 returnVal = DeleteKeyProcessing(keyData);
+            }
+            else if (keyData == (Keys.Control | Keys.V) && !(Grid.EditingControl is TextBox) && isDefaultPasteEnabled())
+            {
+                Paste();
+                returnVal = true;
             }
 
             return returnVal || base.ProcessCmdKey(ref msg, keyData);
@@ -1554,13 +1560,14 @@ namespace RenteTia
                 if (currCell.X == MinimumVisibleColNum() && currCell.Y == MinimumVisibleRowNum()) // Move to the bottom right most cell
                 {
                     Grid.CurrentCell = Grid[MaximumVisibleColNum(), MaximumVisibleRowNum()];
+                    handled = true;
                 }
             }
             else
             {
-                // Forward Tab from the last visible cell wraps to the first displayed cell and
-                // consumes the key. In every other case the grid's own Tab handling moves the
-                // cell.
+                // Forward Tab from the last visible cell wraps to the first displayed cell, as
+                // Shift+Tab from the first wraps to the last, and consumes the key. In every other
+                // case the grid's own Tab handling moves the cell.
                 if (currCell.X == MaximumVisibleColNum() && currCell.Y == MaximumVisibleRowNum()) // Move to the upper left most cell
                 {
                     Grid.CurrentCell = Grid.FirstDisplayedCell;
@@ -1904,8 +1911,8 @@ namespace RenteTia
             for (int rIndex = 0; rIndex < cells.Count; ++rIndex)
             {
                 // Values beyond the last column are dropped. Lazy combo cells only accept text
-                // equal to one of their Display entries, and other cell types apart from text
-                // cells are skipped.
+                // equal to one of their Display entries, and take that entry's DataValue. Other
+                // cell types apart from text cells are skipped.
                 for (int cIndex = 0; cIndex + sRow < Grid.Rows[cRow + rIndex].Cells.Count; ++cIndex)
                 {
                     if (rIndex == cells.Count || cIndex == cells[rIndex].Count) { break; }
@@ -1924,7 +1931,7 @@ namespace RenteTia
                                 {
                                     if (dve.Display.Equals(str))
                                     {
-                                        lazyComboBoxReliableCell.LazyValue = str;
+                                        lazyComboBoxReliableCell.LazyValue = dve.DataValue;
                                         break;
                                     }
                                 }

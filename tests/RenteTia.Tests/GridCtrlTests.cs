@@ -46,5 +46,54 @@ namespace RenteTia.Tests
                 Assert.Equal(new[] { "a2b", "a2c" }, Displays(host.Grid["Colour", 1]));
             }
         }
+
+        [Fact]
+        public void CtrlVPastesTabSeparatedLinesFromTheCurrentCell()
+        {
+            using (GridHost host = new GridHost(new[] { "A", "B" }, new DataGridViewTextBoxReliableCell(), new DataGridViewTextBoxReliableCell()))
+            {
+                host.Grid.Rows.Add(2);
+                host.Grid.CurrentCell = host.Grid[0, 0];
+                Clipboard.SetText("x\ty\r\nz\tw");
+                host.Ctrl.UseDefaultPasteHandler(false);
+                host.Ctrl.PressKey(Keys.Control | Keys.V);
+                Assert.Null(host.Grid[0, 0].Value);
+
+                host.Ctrl.UseDefaultPasteHandler(true);
+                Assert.True(host.Ctrl.PressKey(Keys.Control | Keys.V));
+                Assert.Equal(new object[] { "x", "y", "z", "w" }, new[] { host.Grid[0, 0].Value, host.Grid[1, 0].Value, host.Grid[0, 1].Value, host.Grid[1, 1].Value });
+            }
+        }
+
+        [Fact]
+        public void PastedDisplayTextGivesALazyComboCellTheEntrysDataValue()
+        {
+            using (GridHost host = TextAndColour())
+            {
+                host.Grid.Rows.Add();
+                host.Ctrl.InvokeSetComboCellOptionList("Colour", 0, "Red=1;Blue=2", ';', '=', false, true);
+                host.Pump();
+                host.Grid.CurrentCell = host.Grid["Colour", 0];
+                Clipboard.SetText("Blue");
+                host.Ctrl.PressKey(Keys.Control | Keys.V);
+                Assert.Equal("2", host.Grid["Colour", 0].Value);
+                Assert.Equal("Blue", host.Grid["Colour", 0].FormattedValue);
+            }
+        }
+
+        [Fact]
+        public void ChangeSizeKeepsTheCustomBarAtTheRightEdgeAndSizesThePanel()
+        {
+            using (GridHost host = TextAndColour())
+            {
+                host.Grid.ScrollBars = ScrollBars.Horizontal;
+                host.Grid.Rows.Add(30);
+                host.Pump();
+                host.Ctrl.ChangeSize(50, -100);
+                Assert.Equal(host.Ctrl.Width - 15, host.Ctrl.VScrollBar.Left);
+                Assert.Equal(host.Ctrl.Height, host.Ctrl.VScrollBar.Height);
+                Assert.Equal(host.Ctrl.Size, host.Ctrl.thePanel.Size);
+            }
+        }
     }
 }
