@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
-using RenteTia;
+using RenteTia.GridCells;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,6 +51,29 @@ namespace RenteTia.Tests
             {
                 Application.DoEvents();
             }
+        }
+
+        /// <summary>
+        /// Calls a protected or private method of a control or item, as its own input handling
+        /// does: an On... method, or the handler that GridCtrl wires to a grid event.
+        /// </summary>
+        public static void Raise(object target, string method, params object[] args)
+        {
+            Type[] argTypes = args.Select(arg => arg.GetType()).ToArray();
+            for (Type type = target.GetType(); ; type = type.BaseType)
+            {
+                MethodInfo info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, argTypes, null);
+                if (info != null)
+                {
+                    info.Invoke(target, args);
+                    return;
+                }
+            }
+        }
+
+        public static string[] Displays(DataGridViewCell cell)
+        {
+            return ((List<DisplayValueEntry>)((ILazyComboBoxReliableCell)cell).LazyDataSource).Select(dve => dve.Display).ToArray();
         }
 
         public void Dispose()
