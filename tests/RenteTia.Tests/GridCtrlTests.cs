@@ -265,6 +265,20 @@ namespace RenteTia.Tests
             }
         }
 
+        [Fact]
+        public void UpAndDownWrapBetweenTheFirstAndLastRows()
+        {
+            using (GridHost host = TextAndColour())
+            {
+                host.Grid.Rows.Add(3);
+                host.Grid.CurrentCell = host.Grid[0, 0];
+                Assert.True(host.Ctrl.PressKey(Keys.Up));
+                Assert.Equal(2, host.Grid.CurrentCellAddress.Y);
+                Assert.True(host.Ctrl.PressKey(Keys.Down));
+                Assert.Equal(0, host.Grid.CurrentCellAddress.Y);
+            }
+        }
+
         private static void RightClickRowHeader(GridHost host, int row)
         {
             GridHost.Raise(host.Ctrl, "MouseDownEvent", host.Grid, new DataGridViewCellMouseEventArgs(-1, row, 5, 5, new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0)));
