@@ -459,7 +459,7 @@ namespace RenteTia
                     style.SelectionBackColor = readOnlyCellColors.backSelColor;
                     style.SelectionForeColor = readOnlyCellColors.foreSelColor;
                     Font tmpFont = style.Font == null ? Grid.DefaultCellStyle.Font : style.Font;
-                    style.Font = new Font(tmpFont, FontStyle.Italic);
+                    style.Font = tmpFont.Style == FontStyle.Italic ? tmpFont : new Font(tmpFont, FontStyle.Italic);
                 }
                 else
                 {
@@ -1040,6 +1040,7 @@ namespace RenteTia
                     }
                     comboBoxCell.DropDownWidth = Math.Max(comboBoxCell.DropDownWidth, maxEntryStringWidth);
                 }
+                cboxGraphics.Dispose();
 
                 if (Grid.EditingControl is DataGridViewComboBoxReliableEditingControl comboBoxControl)
                 {
@@ -1156,8 +1157,8 @@ namespace RenteTia
 
         /// <summary>
         /// Row numbers are rewritten from the first removed index onward. With auto rows on, an
-        /// emptied grid gets a row back. Below a non-negative maximum, a trailing row is restored
-        /// as well.
+        /// emptied grid gets a row back. Below a positive maximum, a trailing row is restored
+        /// instead, so an emptied grid gets only one.
         /// </summary>
         private void RowsRemovedEvent(object sender, DataGridViewRowsRemovedEventArgs e)
         {
@@ -1168,7 +1169,7 @@ namespace RenteTia
 
             if (AutoAddRows)
             {
-                if (Grid.Rows.Count == 0)
+                if (Grid.Rows.Count == 0 && AutoAddRowsMaximum <= 0)
                 {
                     AddNewRowIfLastNotEmpty();
                 }
@@ -1672,14 +1673,17 @@ namespace RenteTia
                 {
                     handled = true;
                     // In a combo editor, the first Enter opens the list. A second Enter closes it
-                    // and moves one column to the right.
+                    // and moves one column to the right, unless the cell is in the last column.
                     if (Grid.CurrentCell.IsInEditMode && Grid.CurrentCell is DataGridViewComboBoxReliableCell)
                     {
                         DataGridViewComboBoxReliableEditingControl dvce = Grid.EditingControl as DataGridViewComboBoxReliableEditingControl;
                         if (dvce.DroppedDown)
                         {
                             dvce.AutocompleteSafeCloseDropDown();
-                            Grid.CurrentCell = Grid.Rows[Grid.CurrentCell.RowIndex].Cells[Grid.CurrentCell.ColumnIndex + 1];
+                            if (Grid.CurrentCell.ColumnIndex + 1 < Grid.ColumnCount)
+                            {
+                                Grid.CurrentCell = Grid.Rows[Grid.CurrentCell.RowIndex].Cells[Grid.CurrentCell.ColumnIndex + 1];
+                            }
                         }
                         else
                         {

@@ -49,7 +49,7 @@ namespace RenteTia.GridCells
             // The selection colour is used only when more than one cell is selected, so a lone
             // selected cell keeps its normal background.
             Color backColor = ((Selected && DataGridView.GetCellCount(DataGridViewElementStates.Selected) > 1) ? cellStyle.SelectionBackColor : cellStyle.BackColor);
-            graphics.FillRectangle(new SolidBrush(backColor), cellBounds);
+            using (SolidBrush backBrush = new SolidBrush(backColor)) graphics.FillRectangle(backBrush, cellBounds);
             PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
             // Example: a 40x20 cell at (0,0) puts the 16x16 icon at (12,2).
             graphics.DrawIcon((Value ? CheckedIcon : UncheckedIcon), rect);

@@ -54,7 +54,7 @@ namespace RenteTia.GridCells
             {
                 Cell = EditingControlDataGridView.CurrentCell as DataGridViewComboBoxReliableCell;
                 var color = e.State.HasFlag(DrawItemState.Focus) ? EditingControlDataGridView.DefaultCellStyle.SelectionBackColor : BackColor;
-                e.Graphics.FillRectangle(new SolidBrush(color), e.Bounds);
+                using (SolidBrush itemBrush = new SolidBrush(color)) e.Graphics.FillRectangle(itemBrush, e.Bounds);
                 string itemText;
                 // A data source that is not a DisplayValueEntry list, or an index of -1, falls
                 // back to empty text.

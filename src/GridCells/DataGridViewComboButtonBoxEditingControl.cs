@@ -24,7 +24,7 @@ namespace RenteTia.GridCells
             {
                 Cell = EditingControlDataGridView.CurrentCell as DataGridViewComboButtonBoxReliableCell;
                 var color = e.State.HasFlag(DrawItemState.Focus) ? EditingControlDataGridView.DefaultCellStyle.SelectionBackColor : BackColor;
-                e.Graphics.FillRectangle(new SolidBrush(color), e.Bounds);
+                using (SolidBrush itemBrush = new SolidBrush(color)) e.Graphics.FillRectangle(itemBrush, e.Bounds);
                 string itemText;
                 // A data source that is not a string list, or an out-of-range index, draws empty
                 // text.

@@ -54,23 +54,23 @@ namespace RenteTia.GridCells
             Color textColor;
             if (selected) {
                 textColor = cellStyle.SelectionForeColor;
-                graphics.FillRectangle(new SolidBrush(cellStyle.SelectionBackColor), CellBounds);
+                using (SolidBrush backBrush = new SolidBrush(cellStyle.SelectionBackColor)) graphics.FillRectangle(backBrush, CellBounds);
             } else {
                 textColor = DataGridView.ForeColor;
-                graphics.FillRectangle(new SolidBrush(cellStyle.BackColor), cellBounds);
+                using (SolidBrush backBrush = new SolidBrush(cellStyle.BackColor)) graphics.FillRectangle(backBrush, cellBounds);
             }
             DrawDropDownIcon(graphics, cellStyle, selected);
             PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
             if (ShowButton) {
                 var buttonColor = overButton | selected ? cellStyle.SelectionBackColor : cellStyle.BackColor;
-                graphics.FillRectangle(new SolidBrush(buttonColor), buttonRect);
+                using (SolidBrush buttonBrush = new SolidBrush(buttonColor)) graphics.FillRectangle(buttonBrush, buttonRect);
                 if(!selected)
                     graphics.DrawLine(Pens.Black, buttonRect.Location, new Point(buttonRect.X, buttonRect.Bottom));
                 graphics.DrawIcon(buttonIcon, new Rectangle(CenterRectInRect(buttonRect, iconRect), iconRect.Size));
             }
-            // Narrows the text area so text does not run under the button. Example: a 120 px cell
-            // leaves 100 px.
-            CellBounds.Width -= buttonRect.Width + 2;
+            // Narrows the text area so text does not run under the arrow, nor under the button
+            // while it shows. Example: a 120 px cell leaves 100 px, or 82 px with the button.
+            CellBounds.Width -= (ShowButton ? buttonRect.Width : 0) + dropdownRect.Width + 2;
             TextRenderer.DrawText(graphics, formattedValue.ToString(), DataGridView.Font, CellBounds, textColor, TextFormatFlags.VerticalCenter);
         }
 
@@ -165,9 +165,9 @@ namespace RenteTia.GridCells
             // White backgrounds get the black arrow so it stays visible.
             var icon = cellStyle.BackColor.ToArgb() == Color.White.ToArgb() ? dropdnIconBlack : dropdnIcon;
             // throw this before the border is drawn. Otherwise, it might cover it up
-            graphics.FillRectangle(new SolidBrush(ddColor), dropdownRect);
+            using (SolidBrush ddBrush = new SolidBrush(ddColor)) graphics.FillRectangle(ddBrush, dropdownRect);
             graphics.DrawIcon(icon, new Rectangle(CenterRectInRect(dropdownRect, iconRect), iconRect.Size));
-            graphics.DrawLine(new Pen(DataGridView.GridColor), dropdownRect.Location, new Point(dropdownRect.Left, dropdownRect.Bottom));
+            using (Pen gridPen = new Pen(DataGridView.GridColor)) graphics.DrawLine(gridPen, dropdownRect.Location, new Point(dropdownRect.Left, dropdownRect.Bottom));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace RenteTia.GridCells
                 rect.Location = CenterRectInRect(cellBounds2, rect);
                 // Selection colour applies only when more than one cell is selected.
                 Color backColor = ((Selected && DataGridView.GetCellCount(DataGridViewElementStates.Selected) > 1) ? cellStyle.SelectionBackColor : cellStyle.BackColor);
-                graphics.FillRectangle(new SolidBrush(backColor), cellBounds);
+                using (SolidBrush backBrush = new SolidBrush(backColor)) graphics.FillRectangle(backBrush, cellBounds);
                 PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
                 graphics.DrawIcon(Image, rect);
             }
