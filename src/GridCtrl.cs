@@ -153,12 +153,12 @@ namespace RenteTia
             get { return autoAddRowsMaximum; }
             set
             {
-                int tmpValue = autoAddRowsMaximum;
+                int oldMaximum = autoAddRowsMaximum;
                 autoAddRowsMaximum = value;
 
                 if (AutoAddRows)
                 {
-                    if (tmpValue < 0 && value >= 0)
+                    if (oldMaximum < 0 && value >= 0)
                     {
                         if (Grid.Rows.Count > value)
                         {
@@ -166,12 +166,12 @@ namespace RenteTia
                             autoAddRowsMaxed = true;
                         }
                     }
-                    else if (tmpValue >= 0 && value < 0)
+                    else if (oldMaximum >= 0 && value < 0)
                     {
                         AddNewRowIfLastNotEmpty();
                         autoAddRowsMaxed = false;
                     }
-                    else if (tmpValue >= 0 && value < tmpValue)
+                    else if (oldMaximum >= 0 && value < oldMaximum)
                     {
                         if (Grid.Rows.Count > value)
                         {
@@ -179,7 +179,7 @@ namespace RenteTia
                             autoAddRowsMaxed = true;
                         }
                     }
-                    else if (tmpValue >= 0 && value > tmpValue)
+                    else if (oldMaximum >= 0 && value > oldMaximum)
                     {
                         if (Grid.Rows.Count < value)
                         {
@@ -520,7 +520,7 @@ namespace RenteTia
         /// </summary>
         public bool InvokeSetComboCellOptionList(string colKey, int rowIndex, string cellOptionString, char delimiter, char pairDelimiter, bool insertEmpty, bool sort, string cacheKey = null, bool synchronous = false)
         {
-            List<DisplayValueEntry> displayList2 = new List<DisplayValueEntry>();
+            List<DisplayValueEntry> displayList = new List<DisplayValueEntry>();
             // An empty string splits into one entry without a pair delimiter and so returns false.
             string[] displayValueEntries = cellOptionString.Trim().Split(delimiter);
 
@@ -562,7 +562,7 @@ namespace RenteTia
                         }
                         else
                         {
-                            displayList2.Add(new DisplayValueEntry(EncodeUTF8(dvePair[0]), dvePair[1]));
+                            displayList.Add(new DisplayValueEntry(EncodeUTF8(dvePair[0]), dvePair[1]));
                         }
                         
                     }
@@ -578,7 +578,7 @@ namespace RenteTia
                         string[] dvePair = displayValueEntries[i].Split(pairDelimiter);
                         if (dvePair.Length > 1 )
                         {
-                            displayList2.Add(new DisplayValueEntry(EncodeUTF8(dvePair[0]), dvePair[1]));
+                            displayList.Add(new DisplayValueEntry(EncodeUTF8(dvePair[0]), dvePair[1]));
                         }
                         else
                         {
@@ -594,9 +594,9 @@ namespace RenteTia
                 if (sort)
                 {
                     if (this.SortMethod == SortMethods.Alphanumeric)
-                        displayList2.Sort();
+                        displayList.Sort();
                     else if (this.SortMethod == SortMethods.Logical)
-                        displayList2.Sort(new DisplayValueEntryLogicalComparer());
+                        displayList.Sort(new DisplayValueEntryLogicalComparer());
                 }
                 // If a pending entry for the key already exists, it is filled only if its value
                 // has not yet arrived. Otherwise a new entry is added. The cache always holds its
@@ -608,13 +608,13 @@ namespace RenteTia
                     {
                         if(!currentItem.FutureIsHere)
                         {
-                            currentItem.Value = new List<DisplayValueEntry>(displayList2);
+                            currentItem.Value = new List<DisplayValueEntry>(displayList);
                         }
                     }
                     else
                     {
                         currentItem = new FutureItem<List<DisplayValueEntry>>();
-                        currentItem.Value = new List<DisplayValueEntry>(displayList2);
+                        currentItem.Value = new List<DisplayValueEntry>(displayList);
                         comboCellCache.AddToCache(cacheKey, currentItem, true);
                     }
                 }
@@ -629,21 +629,21 @@ namespace RenteTia
                         if (rowIndex < Grid.RowCount)
                         {
 
-                            if (Grid.Rows[rowIndex].Cells[colKey] is ILazyComboBoxReliableCell comboCell && displayList2.Count > 0)
+                            if (Grid.Rows[rowIndex].Cells[colKey] is ILazyComboBoxReliableCell comboCell && displayList.Count > 0)
                             {
                                 if (insertEmpty)
                                 {
                                     comboCell.LazyValue = string.Empty;
                                 }
                                 // insertEmpty clears the value before the new list is attached.
-                                comboCell.LazyDataSource = displayList2;
+                                comboCell.LazyDataSource = displayList;
                             }
-                            else if (Grid.Rows[rowIndex].Cells[colKey] is DataGridViewComboButtonBoxReliableCell comboButtonBoxCell && displayList2.Count > 0)
+                            else if (Grid.Rows[rowIndex].Cells[colKey] is DataGridViewComboButtonBoxReliableCell comboButtonBoxCell && displayList.Count > 0)
                             {
                                 // Combo-button cells receive only the DataValue strings. Display
                                 // text is dropped.
                                 List<string> dataValues = new List<string>();
-                                foreach (DisplayValueEntry dve in displayList2)
+                                foreach (DisplayValueEntry dve in displayList)
                                 {
                                     dataValues.Add(dve.DataValue);
                                 }
@@ -662,18 +662,18 @@ namespace RenteTia
                         if (rowIndex < Grid.RowCount)
                         {
                             
-                            if (Grid.Rows[rowIndex].Cells[colKey] is ILazyComboBoxReliableCell comboCell && displayList2.Count > 0)
+                            if (Grid.Rows[rowIndex].Cells[colKey] is ILazyComboBoxReliableCell comboCell && displayList.Count > 0)
                             {
                                 if (insertEmpty)
                                 {
                                     comboCell.LazyValue = string.Empty;
                                 }
-                                comboCell.LazyDataSource = displayList2;
+                                comboCell.LazyDataSource = displayList;
                             }
-                            else if (Grid.Rows[rowIndex].Cells[colKey] is DataGridViewComboButtonBoxReliableCell comboButtonBoxCell && displayList2.Count > 0)
+                            else if (Grid.Rows[rowIndex].Cells[colKey] is DataGridViewComboButtonBoxReliableCell comboButtonBoxCell && displayList.Count > 0)
                             {
                                 List<string> dataValues = new List<string>();
-                                foreach (DisplayValueEntry dve in displayList2)
+                                foreach (DisplayValueEntry dve in displayList)
                                 {
                                     dataValues.Add(dve.DataValue);
                                 }
@@ -721,12 +721,12 @@ namespace RenteTia
         {
             if (ComboCellCacheEnabled)
             {
-                FutureItem<List<DisplayValueEntry>> writeValue = comboCellCache.FetchFromCache(cacheKey);
-                if (writeValue != null)
+                FutureItem<List<DisplayValueEntry>> cachedItem = comboCellCache.FetchFromCache(cacheKey);
+                if (cachedItem != null)
                 {
-                    if (!writeValue.FutureIsHere)
+                    if (!cachedItem.FutureIsHere)
                     {
-                        writeValue.Value = null;
+                        cachedItem.Value = null;
                     }
                 }
             }
@@ -740,12 +740,12 @@ namespace RenteTia
         {
             if (ComboCellCacheEnabled)
             {
-                FutureItem<List<DisplayValueEntry>> writeValue = comboCellCache.FetchFromCache(cacheKey);
-                if (writeValue != null)
+                FutureItem<List<DisplayValueEntry>> cachedItem = comboCellCache.FetchFromCache(cacheKey);
+                if (cachedItem != null)
                 {
-                    if (!writeValue.FutureIsHere)
+                    if (!cachedItem.FutureIsHere)
                     {
-                        writeValue.Value = null;
+                        cachedItem.Value = null;
                     }
                     comboCellCache.RemoveFromCache(cacheKey);
                 }
@@ -774,8 +774,8 @@ namespace RenteTia
         /// </summary>
         public CellResult InvokeSetValueFromComboCellCache(string colKey, int rowIndex, string cacheKey, bool insertEmpty)
         {
-            List<DisplayValueEntry> docDveList;
-            CellResult cellValue = CellResult.CellValueNotSet;
+            List<DisplayValueEntry> cachedList;
+            CellResult cellResult = CellResult.CellValueNotSet;
             if (!string.IsNullOrEmpty(cacheKey) && ComboCellCacheEnabled)
             {
                 FutureItem<List<DisplayValueEntry>> cachedItem = comboCellCache.FetchFromCache(cacheKey);
@@ -783,13 +783,13 @@ namespace RenteTia
                 {
                     if(cachedItem.Value != null)
                     {
-                        docDveList = new List<DisplayValueEntry>(cachedItem.Value);
+                        cachedList = new List<DisplayValueEntry>(cachedItem.Value);
                         if (rowIndex < Grid.RowCount)
                         {
                             if (Grid.Rows[rowIndex].Cells[colKey] is ILazyComboBoxReliableCell comboCell)
                             {
-                                comboCell.LazyDataSource = docDveList;
-                                cellValue = CellResult.CellValueSet;
+                                comboCell.LazyDataSource = cachedList;
+                                cellResult = CellResult.CellValueSet;
                                 DebugAsyncLogger.WriteLine($"Populated row {rowIndex}, column '{colKey}' with cached item (key - '{cacheKey}')");
                                 Grid.BeginInvoke((MethodInvoker)(() => {
                                     if (insertEmpty)
@@ -802,12 +802,12 @@ namespace RenteTia
                     }
                     else
                     {
-                        cellValue = CellResult.CellValueEmpty;
+                        cellResult = CellResult.CellValueEmpty;
                     }
                 }
             }
 
-            return cellValue;
+            return cellResult;
         }
 
         /// <summary>
@@ -1204,15 +1204,15 @@ namespace RenteTia
                     Font fontToUse = dgvCell.Style.Font != null ? dgvCell.Style.Font : Grid.DefaultCellStyle.Font;
 
                     int buffer = SizeBuffer;
-                    if (dgvCell is ILazyComboBoxReliableCell lazyComboBoxReliableCell)
+                    if (dgvCell is ILazyComboBoxReliableCell)
                     {
                         // Lazy combo cells add the row height to leave room for the dropdown
                         // arrow.
                         buffer += Grid.Rows[e.RowIndex].Height;
                     }
 
-                    string cellWidth = (dgvCell.EditedFormattedValue ?? string.Empty).ToString();
-                    int width = TextRenderer.MeasureText(cellWidth, fontToUse).Width + buffer;
+                    string cellText = (dgvCell.EditedFormattedValue ?? string.Empty).ToString();
+                    int width = TextRenderer.MeasureText(cellText, fontToUse).Width + buffer;
                     int minWidth = Grid.Columns[e.ColumnIndex].MinimumWidth;
 
                     if (width > minWidth)
@@ -1293,13 +1293,13 @@ namespace RenteTia
 
                 // Alignment and font come from the column's template cell, not from the lazy cell,
                 // so per-cell style overrides on the lazy cell are not carried over.
-                DataGridViewCell dataGridViewCell = Grid.RowTemplate.Cells[e.ColumnIndex];
-                DataGridViewContentAlignment alignment = dataGridViewCell.Style.Alignment;
-                Font fontStyle = dataGridViewCell.Style.Font;
+                DataGridViewCell templateCell = Grid.RowTemplate.Cells[e.ColumnIndex];
+                DataGridViewContentAlignment alignment = templateCell.Style.Alignment;
+                Font font = templateCell.Style.Font;
 
                 DataGridViewComboBoxReliableCell comboCell = new DataGridViewComboBoxReliableCell();
                 comboCell.Style.Alignment = alignment;
-                comboCell.Style.Font = fontStyle;
+                comboCell.Style.Font = font;
                 comboCell.DisplayMember = DisplayMemberValue;
                 comboCell.ValueMember = ValueMemberValue;
                 comboCell.MaxDropDownItems = lazyCell.MaxDropDownItems;
@@ -1838,12 +1838,12 @@ namespace RenteTia
                     DataGridViewTextBoxReliableEditingControl textCtrl = Grid.EditingControl as DataGridViewTextBoxReliableEditingControl;
                     // The flag is true when no text editor is active, and the items are then
                     // disabled. Cut and Paste are only enabled while a text cell is being edited.
-                    bool enablePasteCut = true;
+                    bool disablePasteCut = true;
                     if (textCtrl != null)
                     {
                         // Selection highlighting is kept visible while the menu holds focus.
                         textCtrl.HideSelection = false;
-                        enablePasteCut = false;
+                        disablePasteCut = false;
                     }
 
                     for(int i = 0; i < cellContextMenu.Items.Count; ++i)
@@ -1851,7 +1851,7 @@ namespace RenteTia
                         string itemText = cellContextMenu.Items[i].Text;
                         if (itemText == "Paste" || itemText == "Cut")
                         {
-                            cellContextMenu.Items[i].Enabled = !enablePasteCut;
+                            cellContextMenu.Items[i].Enabled = !disablePasteCut;
                         }
                     }
  
@@ -1863,22 +1863,21 @@ namespace RenteTia
 
         private void Paste()
         {
-            // sRow holds the anchor column and cRow the anchor row. The anchor is the topmost
-            // selected row, and the column is only lowered by cells on or above the running top
-            // row.
-            int sRow = Grid.CurrentCell.ColumnIndex;
-            int cRow = Grid.CurrentCell.RowIndex;
+            // The anchor is the topmost selected row, and its column is only lowered by cells on
+            // or above the running top row.
+            int anchorCol = Grid.CurrentCell.ColumnIndex;
+            int anchorRow = Grid.CurrentCell.RowIndex;
 
             if (Grid.SelectedCells.Count > 1)
             {
                 foreach (DataGridViewCell cell in Grid.SelectedCells)
                 {
-                    if (cell.RowIndex <= cRow)
+                    if (cell.RowIndex <= anchorRow)
                     {
-                        cRow = cell.RowIndex;
-                        if (cell.ColumnIndex < sRow)
+                        anchorRow = cell.RowIndex;
+                        if (cell.ColumnIndex < anchorCol)
                         {
-                            sRow = cell.ColumnIndex;
+                            anchorCol = cell.ColumnIndex;
                         }
                     }
                 }
@@ -1903,10 +1902,10 @@ namespace RenteTia
                 }
             }
 
-            // Rows are appended until the grid has cells.Count + cRow + 1 rows. For example, three
-            // pasted lines at anchor row 2 in a 3-row grid add rows 3 to 5. Clipboard text ending
-            // in "\r\n" yields a trailing empty line.
-            for (int i = Grid.RowCount; i <= cells.Count + cRow; i++)
+            // Rows are appended until the grid has cells.Count + anchorRow + 1 rows. For example,
+            // three pasted lines at anchor row 2 in a 3-row grid add rows 3 to 5. Clipboard text
+            // ending in "\r\n" yields a trailing empty line.
+            for (int i = Grid.RowCount; i <= cells.Count + anchorRow; i++)
             {
                 DataGridViewRow dvRow = Grid.RowTemplate.Clone() as DataGridViewRow;
                 Grid.Rows.Add(dvRow);
@@ -1917,13 +1916,13 @@ namespace RenteTia
                 // Values beyond the last column are dropped. Lazy combo cells only accept text
                 // equal to one of their Display entries, and take that entry's DataValue. Other
                 // cell types apart from text cells are skipped.
-                for (int cIndex = 0; cIndex + sRow < Grid.Rows[cRow + rIndex].Cells.Count; ++cIndex)
+                for (int cIndex = 0; cIndex + anchorCol < Grid.Rows[anchorRow + rIndex].Cells.Count; ++cIndex)
                 {
                     if (rIndex == cells.Count || cIndex == cells[rIndex].Count) { break; }
 
                     string str = cells[rIndex][cIndex];
                     DataGridViewCell cell = null;
-                    cell = Grid.Rows[cRow + rIndex].Cells[sRow + cIndex];
+                    cell = Grid.Rows[anchorRow + rIndex].Cells[anchorCol + cIndex];
 
                     if (cell is ILazyComboBoxReliableCell lazyComboBoxReliableCell)
                     {
@@ -2002,7 +2001,7 @@ namespace RenteTia
             {
                 Font fontToUse = Grid.DefaultCellStyle.Font;
 
-                int buffer = 2;
+                int minWidth = 2;
                 if (col.Visible)
                 {
                     DataGridViewCell colCell = null;
@@ -2013,7 +2012,7 @@ namespace RenteTia
                         {
                             Font tmpFont = colCell.Style.Font == null ? fontToUse : colCell.Style.Font;
 
-                            buffer = TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + SizeBuffer; // Adding some buffer for other row painter borders and margins
+                            minWidth = TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + SizeBuffer; // Adding some buffer for other row painter borders and margins
                         }
                     }
 
@@ -2024,41 +2023,41 @@ namespace RenteTia
                         // ends the scan of that column.
                         if (colCell is DataGridViewCheckBoxCell) // Known check box metric that fills at least the height of a row cell
                         {
-                            buffer = Math.Max(buffer, colCell.Size.Height * 2);
+                            minWidth = Math.Max(minWidth, colCell.Size.Height * 2);
                             break; // Found known layout that will never change...
                         }
                         else if (colCell is DataGridViewComboButtonBoxReliableCell comboButtonBoxCell)
                         {
                             Font tmpFont = colCell.Style.Font == null ? fontToUse : colCell.Style.Font;
 
-                            int tmpBuffer = SizeBuffer;
+                            int buffer = SizeBuffer;
                             // Combo-button cells also reserve their dropdown area, plus the button
                             // area when it is shown.
-                            tmpBuffer += comboButtonBoxCell.dropdownRect.Width;
+                            buffer += comboButtonBoxCell.dropdownRect.Width;
                             if (comboButtonBoxCell.ShowButton)
                             {
-                                tmpBuffer += comboButtonBoxCell.buttonRect.Width;
+                                buffer += comboButtonBoxCell.buttonRect.Width;
                             }
 
-                            buffer = Math.Max(buffer, TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + tmpBuffer);
+                            minWidth = Math.Max(minWidth, TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + buffer);
 
                         }
                         else if (colCell != null && colCell.Value != null && colCell.FormattedValue.ToString() != string.Empty)
                         {
                             Font tmpFont = colCell.Style.Font == null ? fontToUse : colCell.Style.Font;
 
-                            int tmpBuffer = SizeBuffer;
-                            if (colCell is ILazyComboBoxReliableCell comboBoxReliableCell)
+                            int buffer = SizeBuffer;
+                            if (colCell is ILazyComboBoxReliableCell)
                             {
-                                tmpBuffer += row.Height;
+                                buffer += row.Height;
                             }
 
-                            buffer = Math.Max(buffer, TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + tmpBuffer); // Adding some buffer for other row painter borders and margins
+                            minWidth = Math.Max(minWidth, TextRenderer.MeasureText(colCell.FormattedValue.ToString(), tmpFont).Width + buffer); // Adding some buffer for other row painter borders and margins
                         }
                     }
 
-                    col.MinimumWidth = buffer;
-                    totalColWidths += buffer;
+                    col.MinimumWidth = minWidth;
+                    totalColWidths += minWidth;
                 }
             }
 
