@@ -35,7 +35,6 @@ namespace RenteTia
 		/// </summary>
 		private void InitializeComponents()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(GridCtrl));
             this.Grid = new System.Windows.Forms.DataGridView();
             this.VScrollBar = new RenteTia.CustomScrollBar.ScrollBar.CustomScrollbar();
             this.thePanel = new System.Windows.Forms.Panel();

@@ -1921,8 +1921,7 @@ namespace RenteTia
                     if (rIndex == cells.Count || cIndex == cells[rIndex].Count) { break; }
 
                     string str = cells[rIndex][cIndex];
-                    DataGridViewCell cell = null;
-                    cell = Grid.Rows[anchorRow + rIndex].Cells[anchorCol + cIndex];
+                    DataGridViewCell cell = Grid.Rows[anchorRow + rIndex].Cells[anchorCol + cIndex];
 
                     if (cell is ILazyComboBoxReliableCell lazyComboBoxReliableCell)
                     {

@@ -148,7 +148,6 @@ namespace RenteTia.GridCells
                 comboCell.overButton = overButton;
                 // The clone shares the same list instance rather than a copy.
                 comboCell.ButtonShowStrings = ButtonShowStrings;
-                result = comboCell;
             }
             return result;
         }

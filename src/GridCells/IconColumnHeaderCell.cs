@@ -48,9 +48,8 @@ namespace RenteTia.GridCells
             }
             else
             {
-                Rectangle cellBounds2 = cellBounds;
                 Rectangle rect = new Rectangle(new Point(0, 0), new Size(16, 16));
-                rect.Location = CenterRectInRect(cellBounds2, rect);
+                rect.Location = CenterRectInRect(cellBounds, rect);
                 // Selection colour applies only when more than one cell is selected.
                 Color backColor = ((Selected && DataGridView.GetCellCount(DataGridViewElementStates.Selected) > 1) ? cellStyle.SelectionBackColor : cellStyle.BackColor);
                 using (SolidBrush backBrush = new SolidBrush(backColor)) graphics.FillRectangle(backBrush, cellBounds);
